@@ -1,0 +1,12 @@
+using LuaInterface;
+
+public static class LuaBinder
+{
+    public static void Bind(LuaState L)
+    {
+        L.BeginModule("Soldevio.Core");
+        Soldevio_Core_NNhhGameModelPoolWrap.Register(L);
+        Soldevio_Core_NNhhGameNetWorkWrap.Register(L);
+        L.EndModule();
+    }
+}

@@ -1,0 +1,170 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Soldevio.Resource;
+using UnityEngine;
+
+namespace Soldevio.Core
+{
+    /// <summary>
+    /// Keeps each model's seed (its file's loaded main asset) and reuses freed instances of it.
+    /// </summary>
+    public class NNhhGameModelPool : NNhhSingleton<NNhhGameModelPool>
+    {
+        public class NNggPoolTypeVo
+        {
+            public int intLevel;
+            public string strFolder;
+        }
+
+        public delegate void GetSeedFinish(bool isSus);
+        public delegate void GetModeFinish(NNhhGameModelItem item);
+
+        static readonly NNggPoolTypeVo[] m_arrPoolType =
+        {
+            new NNggPoolTypeVo { intLevel = 0, strFolder = "model/scene" },
+            new NNggPoolTypeVo { intLevel = 1, strFolder = "model/role" },
+            new NNggPoolTypeVo { intLevel = 2, strFolder = "model/effect" },
+        };
+
+        /// <summary>
+        /// Seconds a freed model may wait for reuse before the pool destroys it.
+        /// </summary>
+        public static float fltAutoClearTime = 60;
+
+        /// <summary>
+        /// References, by level, whose seeds and models DestroyAll keeps.
+        /// </summary>
+        public Dictionary<int, List<string>> oOppdicLiveAcross = new Dictionary<int, List<string>>();
+
+        readonly Dictionary<string, NhABWwwLoader> m_dicSeed = new Dictionary<string, NhABWwwLoader>();
+        readonly List<NNhhGameModelItem> m_listItem = new List<NNhhGameModelItem>();
+
+        public static NNggPoolTypeVo FFeeGetPoolType(int level)
+        {
+            return m_arrPoolType[level];
+        }
+
+        public static string FFeeGetPath(string reference, int level)
+        {
+            return FFeeGetPoolType(level).strFolder + "/" + reference + ".ab";
+        }
+
+        public bool HaveSeed(string reference, int level)
+        {
+            return m_dicSeed.ContainsKey(FFeeGetPath(reference, level));
+        }
+
+        public void SeedModel(string reference, int level, GetSeedFinish finish)
+        {
+            FFeeAutoClear();
+            SilentDownManager.Instance.StartCoroutine(OnSeedModel(FFeeGetPath(reference, level), finish));
+        }
+
+        IEnumerator OnSeedModel(string path, GetSeedFinish finish)
+        {
+            if (!m_dicSeed.ContainsKey(path))
+            {
+                if (!NNhhResourcePath.FFeeExitsLocalFile(path))
+                {
+                    yield return SilentDownManager.Instance.StartCoroutine(SilentDownManager.Instance.DownFileSyn(path));
+                }
+                NhABWwwLoader loader = new NhABWwwLoader(NNhhResourcePath.FFeeGetDecompressFilePath(path), false, false);
+                yield return loader.FFeeLoadAsync(null, -1);
+                // Another call may have seeded the same model meanwhile.
+                if (null != loader.FFeeMainAsset<GameObject>() && !m_dicSeed.TryAdd(path, loader))
+                {
+                    loader.FFeeUnload(true);
+                }
+            }
+            finish(m_dicSeed.ContainsKey(path));
+        }
+
+        /// <summary>
+        /// Hands finish a freed model of that seed, or a new one; returns false when the seed has to
+        /// be loaded first, and finish is called later.
+        /// </summary>
+        public bool GetModel(string reference, int level, GetModeFinish finish, int depr = 0)
+        {
+            FFeeAutoClear();
+            string path = FFeeGetPath(reference, level);
+            NNhhGameModelItem item = m_listItem.Find(o => o.strPath == path && o.fltFreeTime >= 0);
+            if (null == item && m_dicSeed.TryGetValue(path, out NhABWwwLoader seed))
+            {
+                item = new NNhhGameModelItem { strPath = path, gameObject = Object.Instantiate(seed.FFeeMainAsset<GameObject>()) };
+                m_listItem.Add(item);
+            }
+            if (null == item)
+            {
+                SeedModel(reference, level, isSus =>
+                {
+                    if (isSus) GetModel(reference, level, finish, depr);
+                    else finish(null);
+                });
+                return false;
+            }
+            item.fltFreeTime = -1;
+            item.intDepr = depr;
+            finish(item);
+            return true;
+        }
+
+        public void FreeModel(NNhhGameModelItem model)
+        {
+            FFeeAutoClear();
+            model.fltFreeTime = Time.realtimeSinceStartup;
+        }
+
+        public void DestroyModel(NNhhGameModelItem model)
+        {
+            Object.Destroy(model.gameObject);
+            model.gameObject = null;
+            m_listItem.Remove(model);
+        }
+
+        public void UnLoad(string reference, int level)
+        {
+            FFeeUnLoad(FFeeGetPath(reference, level));
+        }
+
+        /// <summary>
+        /// Without depr destroys every model and seed, with it the models taken with that depr; the
+        /// references in oOppdicLiveAcross stay.
+        /// </summary>
+        public void DestroyAll(int? depr = null)
+        {
+            HashSet<string> live = oOppdicLiveAcross.SelectMany(kv => kv.Value.Select(r => FFeeGetPath(r, kv.Key))).ToHashSet();
+            foreach (NNhhGameModelItem item in m_listItem.FindAll(o => (null == depr || o.intDepr == depr) && !live.Contains(o.strPath)))
+            {
+                DestroyModel(item);
+            }
+            if (null == depr)
+            {
+                foreach (string path in m_dicSeed.Keys.Where(p => !live.Contains(p)).ToList())
+                {
+                    FFeeUnLoad(path);
+                }
+            }
+        }
+
+        void FFeeUnLoad(string path)
+        {
+            foreach (NNhhGameModelItem item in m_listItem.FindAll(o => o.strPath == path))
+            {
+                DestroyModel(item);
+            }
+            if (m_dicSeed.Remove(path, out NhABWwwLoader seed))
+            {
+                seed.FFeeUnload(true);
+            }
+        }
+
+        void FFeeAutoClear()
+        {
+            foreach (NNhhGameModelItem item in m_listItem.FindAll(o => o.fltFreeTime >= 0 && Time.realtimeSinceStartup - o.fltFreeTime > fltAutoClearTime))
+            {
+                DestroyModel(item);
+            }
+        }
+    }
+}
