@@ -93,9 +93,7 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction { }
-
-    public class Coroutine : YieldInstruction
+    public class Coroutine
     {
         internal readonly Stack<IEnumerator> stack = new();
         internal MonoBehaviour owner;
@@ -130,7 +128,7 @@ namespace UnityEngine
         }
     }
 
-    public class WaitForSeconds : YieldInstruction
+    public class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) => this.seconds = seconds;

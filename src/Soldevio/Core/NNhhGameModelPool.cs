@@ -13,7 +13,6 @@ namespace Soldevio.Core
     {
         public class NNggPoolTypeVo
         {
-            public int intLevel;
             public string strFolder;
         }
 
@@ -22,9 +21,9 @@ namespace Soldevio.Core
 
         static readonly NNggPoolTypeVo[] m_arrPoolType =
         {
-            new NNggPoolTypeVo { intLevel = 0, strFolder = "model/scene" },
-            new NNggPoolTypeVo { intLevel = 1, strFolder = "model/role" },
-            new NNggPoolTypeVo { intLevel = 2, strFolder = "model/effect" },
+            new NNggPoolTypeVo { strFolder = "model/scene" },
+            new NNggPoolTypeVo { strFolder = "model/role" },
+            new NNggPoolTypeVo { strFolder = "model/effect" },
         };
 
         /// <summary>
