@@ -89,9 +89,9 @@ return E, U, class, function(c, k, f) rawset(c, k, wrap(f)) end,
             states[current = lua.Handle] = this;
             lua.LoadString(Prelude, "prelude");
             lua.PCall(0, 5, 0);
-            regVar = new LuaFunction(this, -1, true);
-            regFunction = new LuaFunction(this, -1, true);
-            newClass = new LuaFunction(this, -1, true);
+            regVar = new LuaFunction(this, lua, -1, true);
+            regFunction = new LuaFunction(this, lua, -1, true);
+            newClass = new LuaFunction(this, lua, -1, true);
             objectTable = lua.Ref(LuaRegistry.Index);
             errorMark = lua.Ref(LuaRegistry.Index);
             classes[typeof(object)] = (LuaTable)newClass.Call();
@@ -115,7 +115,7 @@ return E, U, class, function(c, k, f) rawset(c, k, wrap(f)) end,
                 lua.Pop(1);
                 throw new LuaException(message);
             }
-            return new LuaFunction(this, -1, true).Call();
+            return new LuaFunction(this, lua, -1, true).Call();
         }
 
         public void BeginModule(string name) => module = name;
@@ -148,8 +148,7 @@ return E, U, class, function(c, k, f) rawset(c, k, wrap(f)) end,
 
     public class LuaFunction : LuaBaseRef
     {
-        internal LuaFunction(LuaState state, int index, bool pop = false) : base(state, state.lua, index, pop) { }
-        internal LuaFunction(LuaState state, Lua l, int index) : base(state, l, index) { }
+        internal LuaFunction(LuaState state, Lua l, int index, bool pop = false) : base(state, l, index, pop) { }
 
         /// <summary>Calls the function on the thread that runs Lua now and returns its first result.</summary>
         public object Call(params object[] args)
