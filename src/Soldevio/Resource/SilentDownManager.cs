@@ -349,7 +349,10 @@ namespace Soldevio.Resource
             }
 
             if (objTxtServer.bytes.Length == 0)
+            {
+                serverMd5Loder.FFeeUnload(true);
                 yield break;
+            }
 
             byte[] byteMd5Server = objTxtServer.bytes;
             objTxtServer = null;
