@@ -5,7 +5,7 @@ public static class LuaBinder
     public static void Bind(LuaState L)
     {
         L.BeginModule("Soldevio.Core");
-        Soldevio_Core_NNhhGameModelPoolWrap.Register(L);
+        Soldevio_Core_GameModelPoolWrap.Register(L);
         Soldevio_Core_NNhhGameNetWorkWrap.Register(L);
         L.EndModule();
     }

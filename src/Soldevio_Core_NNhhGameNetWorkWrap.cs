@@ -10,7 +10,7 @@ public class Soldevio_Core_NNhhGameNetWorkWrap
 {
 	public static void Register(LuaState L)
 	{
-		L.BeginClass(typeof(NNhhGameNetWork), typeof(NNhhSingleton<NNhhGameNetWork>), null);
+		L.BeginClass(typeof(NNhhGameNetWork), typeof(Singleton<NNhhGameNetWork>), null);
 		L.RegFunction("Clear", Clear);
 		L.RegFunction("ConnectGame", ConnectGame);
 		L.RegFunction("Disconnect", Disconnect);

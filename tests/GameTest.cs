@@ -23,7 +23,7 @@ public abstract class GameTest
         Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
         NNhhResourcePath.oOppstrServerUrl = new Uri(server).AbsoluteUri;
         NNhhUpdateManager.Instance.dataFileVersion.Clear();
-        NNhhGameModelPool.fltAutoClearTime = 60;
+        GameModelPool.fltAutoClearTime = 60;
     }
 
     protected static LuaState NewLua()

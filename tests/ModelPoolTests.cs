@@ -11,7 +11,7 @@ public class ModelPoolTests : GameTest
     {
         WriteLocal("model/role/hero.ab", "hero");
         LuaState L = NewLua();
-        L.DoString(@"Pool = Soldevio.Core.NNhhGameModelPool
+        L.DoString(@"Pool = Soldevio.Core.GameModelPool
             pool = Pool.New()
             assert(not pool:HaveSeed('hero', 1))
             owner = {}
@@ -30,8 +30,8 @@ public class ModelPoolTests : GameTest
     public void FetchesAMissingModelFromTheServerOrHandsOnNull()
     {
         Serve("model/effect/fire.ab", "fire");
-        NNhhGameModelPool pool = new NNhhGameModelPool();
-        NNhhGameModelItem fire = null, none = new NNhhGameModelItem();
+        GameModelPool pool = new GameModelPool();
+        GameModelItem fire = null, none = new GameModelItem();
         Assert.False(pool.GetModel("fire", 2, item => fire = item));
         Assert.False(pool.GetModel("none", 2, item => none = item));
         RunFrames();
@@ -45,16 +45,16 @@ public class ModelPoolTests : GameTest
     {
         WriteLocal("model/role/hero.ab", "hero");
         WriteLocal("model/scene/tree.ab", "tree");
-        NNhhGameModelPool pool = new NNhhGameModelPool();
-        pool.oOppdicLiveAcross[0] = new List<string> { "tree" };
-        NNhhGameModelItem Get(string reference, int level, int depr = 0)
+        GameModelPool pool = new GameModelPool();
+        pool.dicLiveAcross[0] = new List<string> { "tree" };
+        GameModelItem Get(string reference, int level, int depr = 0)
         {
-            NNhhGameModelItem got = null;
+            GameModelItem got = null;
             pool.GetModel(reference, level, item => got = item, depr);
             RunFrames();
             return got;
         }
-        NNhhGameModelItem hero = Get("hero", 1), tree = Get("tree", 0), marked = Get("hero", 1, 7);
+        GameModelItem hero = Get("hero", 1), tree = Get("tree", 0), marked = Get("hero", 1, 7);
 
         pool.DestroyAll(7);
         Assert.Null(marked.gameObject);
@@ -64,7 +64,7 @@ public class ModelPoolTests : GameTest
         Assert.False(pool.HaveSeed("hero", 1));
         Assert.NotNull(tree.gameObject);
 
-        NNhhGameModelPool.fltAutoClearTime = 0;
+        GameModelPool.fltAutoClearTime = 0;
         pool.FreeModel(tree);
         Thread.Sleep(20);
         Assert.NotSame(tree, Get("tree", 0));

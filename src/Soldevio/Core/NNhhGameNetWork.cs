@@ -4,7 +4,7 @@ namespace Soldevio.Core
 {
     public delegate void OnLuaSocketMessage(ushort subScribeId, byte[] bytes);
 
-    public class NNhhGameNetWork : NNhhSingleton<NNhhGameNetWork>
+    public class NNhhGameNetWork : Singleton<NNhhGameNetWork>
     {
         public static byte[] emptyBytes = new byte[0];
 

@@ -4,7 +4,7 @@ using Soldevio.Core;
 
 namespace Soldevio.Resource
 {
-    public class NNhhUpdateManager : NNhhSingleton<NNhhUpdateManager>
+    public class NNhhUpdateManager : Singleton<NNhhUpdateManager>
     {
         public enum EResLocation
         {

@@ -9,21 +9,21 @@ namespace Soldevio.Core
     /// <summary>
     /// Keeps each model's seed (its file's loaded main asset) and reuses freed instances of it.
     /// </summary>
-    public class NNhhGameModelPool : NNhhSingleton<NNhhGameModelPool>
+    public class GameModelPool : Singleton<GameModelPool>
     {
-        public class NNggPoolTypeVo
+        public class PoolTypeVo
         {
             public string strFolder;
         }
 
         public delegate void GetSeedFinish(bool isSus);
-        public delegate void GetModeFinish(NNhhGameModelItem item);
+        public delegate void GetModeFinish(GameModelItem item);
 
-        static readonly NNggPoolTypeVo[] m_arrPoolType =
+        static readonly PoolTypeVo[] m_arrPoolType =
         {
-            new NNggPoolTypeVo { strFolder = "model/scene" },
-            new NNggPoolTypeVo { strFolder = "model/role" },
-            new NNggPoolTypeVo { strFolder = "model/effect" },
+            new PoolTypeVo { strFolder = "model/scene" },
+            new PoolTypeVo { strFolder = "model/role" },
+            new PoolTypeVo { strFolder = "model/effect" },
         };
 
         /// <summary>
@@ -34,30 +34,30 @@ namespace Soldevio.Core
         /// <summary>
         /// References, by level, whose seeds and models DestroyAll keeps.
         /// </summary>
-        public Dictionary<int, List<string>> oOppdicLiveAcross = new Dictionary<int, List<string>>();
+        public Dictionary<int, List<string>> dicLiveAcross = new Dictionary<int, List<string>>();
 
         readonly Dictionary<string, NhABWwwLoader> m_dicSeed = new Dictionary<string, NhABWwwLoader>();
-        readonly List<NNhhGameModelItem> m_listItem = new List<NNhhGameModelItem>();
+        readonly List<GameModelItem> m_listItem = new List<GameModelItem>();
 
-        public static NNggPoolTypeVo FFeeGetPoolType(int level)
+        public static PoolTypeVo GetPoolType(int level)
         {
             return m_arrPoolType[level];
         }
 
-        public static string FFeeGetPath(string reference, int level)
+        public static string GetPath(string reference, int level)
         {
-            return FFeeGetPoolType(level).strFolder + "/" + reference + ".ab";
+            return GetPoolType(level).strFolder + "/" + reference + ".ab";
         }
 
         public bool HaveSeed(string reference, int level)
         {
-            return m_dicSeed.ContainsKey(FFeeGetPath(reference, level));
+            return m_dicSeed.ContainsKey(GetPath(reference, level));
         }
 
         public void SeedModel(string reference, int level, GetSeedFinish finish)
         {
-            FFeeAutoClear();
-            SilentDownManager.Instance.StartCoroutine(OnSeedModel(FFeeGetPath(reference, level), finish));
+            AutoClear();
+            SilentDownManager.Instance.StartCoroutine(OnSeedModel(GetPath(reference, level), finish));
         }
 
         IEnumerator OnSeedModel(string path, GetSeedFinish finish)
@@ -85,12 +85,12 @@ namespace Soldevio.Core
         /// </summary>
         public bool GetModel(string reference, int level, GetModeFinish finish, int depr = 0)
         {
-            FFeeAutoClear();
-            string path = FFeeGetPath(reference, level);
-            NNhhGameModelItem item = m_listItem.Find(o => o.strPath == path && o.fltFreeTime >= 0);
+            AutoClear();
+            string path = GetPath(reference, level);
+            GameModelItem item = m_listItem.Find(o => o.strPath == path && o.fltFreeTime >= 0);
             if (null == item && m_dicSeed.TryGetValue(path, out NhABWwwLoader seed))
             {
-                item = new NNhhGameModelItem { strPath = path, gameObject = Object.Instantiate(seed.FFeeMainAsset<GameObject>()) };
+                item = new GameModelItem { strPath = path, gameObject = Object.Instantiate(seed.FFeeMainAsset<GameObject>()) };
                 m_listItem.Add(item);
             }
             if (null == item)
@@ -108,13 +108,13 @@ namespace Soldevio.Core
             return true;
         }
 
-        public void FreeModel(NNhhGameModelItem model)
+        public void FreeModel(GameModelItem model)
         {
-            FFeeAutoClear();
+            AutoClear();
             model.fltFreeTime = Time.realtimeSinceStartup;
         }
 
-        public void DestroyModel(NNhhGameModelItem model)
+        public void DestroyModel(GameModelItem model)
         {
             Object.Destroy(model.gameObject);
             model.gameObject = null;
@@ -123,17 +123,17 @@ namespace Soldevio.Core
 
         public void UnLoad(string reference, int level)
         {
-            FFeeUnLoad(FFeeGetPath(reference, level));
+            UnLoad(GetPath(reference, level));
         }
 
         /// <summary>
         /// Without depr destroys every model and seed, with it the models taken with that depr; the
-        /// references in oOppdicLiveAcross stay.
+        /// references in dicLiveAcross stay.
         /// </summary>
         public void DestroyAll(int? depr = null)
         {
-            HashSet<string> live = oOppdicLiveAcross.SelectMany(kv => kv.Value.Select(r => FFeeGetPath(r, kv.Key))).ToHashSet();
-            foreach (NNhhGameModelItem item in m_listItem.FindAll(o => (null == depr || o.intDepr == depr) && !live.Contains(o.strPath)))
+            HashSet<string> live = dicLiveAcross.SelectMany(kv => kv.Value.Select(r => GetPath(r, kv.Key))).ToHashSet();
+            foreach (GameModelItem item in m_listItem.FindAll(o => (null == depr || o.intDepr == depr) && !live.Contains(o.strPath)))
             {
                 DestroyModel(item);
             }
@@ -141,14 +141,14 @@ namespace Soldevio.Core
             {
                 foreach (string path in m_dicSeed.Keys.Where(p => !live.Contains(p)).ToList())
                 {
-                    FFeeUnLoad(path);
+                    UnLoad(path);
                 }
             }
         }
 
-        void FFeeUnLoad(string path)
+        void UnLoad(string path)
         {
-            foreach (NNhhGameModelItem item in m_listItem.FindAll(o => o.strPath == path))
+            foreach (GameModelItem item in m_listItem.FindAll(o => o.strPath == path))
             {
                 DestroyModel(item);
             }
@@ -158,9 +158,9 @@ namespace Soldevio.Core
             }
         }
 
-        void FFeeAutoClear()
+        void AutoClear()
         {
-            foreach (NNhhGameModelItem item in m_listItem.FindAll(o => o.fltFreeTime >= 0 && Time.realtimeSinceStartup - o.fltFreeTime > fltAutoClearTime))
+            foreach (GameModelItem item in m_listItem.FindAll(o => o.fltFreeTime >= 0 && Time.realtimeSinceStartup - o.fltFreeTime > fltAutoClearTime))
             {
                 DestroyModel(item);
             }

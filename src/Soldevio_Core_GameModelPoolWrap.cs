@@ -7,15 +7,15 @@ using LuaInterface;
 /// Binds the model pool to Lua. Each wrapper returns the count of values it pushed, and a C#
 /// exception is turned into a Lua error rather than crossing the native boundary.
 /// </summary>
-public class Soldevio_Core_NNhhGameModelPoolWrap
+public class Soldevio_Core_GameModelPoolWrap
 {
 	public static void Register(LuaState L)
 	{
 		// The base type is registered so Lua lookups fall through to the singleton's members when
 		// this class lacks them.
-		L.BeginClass(typeof(NNhhGameModelPool), typeof(NNhhSingleton<NNhhGameModelPool>), null);
-		L.RegFunction("FFeeGetPoolType", FFeeGetPoolType);
-		L.RegFunction("FFeeGetPath", FFeeGetPath);
+		L.BeginClass(typeof(GameModelPool), typeof(Singleton<GameModelPool>), null);
+		L.RegFunction("GetPoolType", GetPoolType);
+		L.RegFunction("GetPath", GetPath);
 		L.RegFunction("HaveSeed", HaveSeed);
 		L.RegFunction("SeedModel", SeedModel);
 		L.RegFunction("GetModel", GetModel);
@@ -25,17 +25,17 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 		L.RegFunction("DestroyAll", DestroyAll);
 		// Lua "New" only accepts zero arguments; any argument makes it raise an error instead of
 		// ignoring it.
-		L.RegFunction("New", _CreateSoldevio_Core_NNhhGameModelPool);
+		L.RegFunction("New", _CreateSoldevio_Core_GameModelPool);
 		L.RegFunction("__tostring", ToLua.op_ToString);
 		L.RegVar("fltAutoClearTime", get_fltAutoClearTime, set_fltAutoClearTime);
-		L.RegVar("oOppdicLiveAcross", get_oOppdicLiveAcross, set_oOppdicLiveAcross);
-		L.RegFunction("GetSeedFinish", Soldevio_Core_NNhhGameModelPool_GetSeedFinish);
-		L.RegFunction("GetModeFinish", Soldevio_Core_NNhhGameModelPool_GetModeFinish);
+		L.RegVar("dicLiveAcross", get_dicLiveAcross, set_dicLiveAcross);
+		L.RegFunction("GetSeedFinish", Soldevio_Core_GameModelPool_GetSeedFinish);
+		L.RegFunction("GetModeFinish", Soldevio_Core_GameModelPool_GetModeFinish);
 		L.EndClass();
 	}
 
 	[MonoPInvokeCallbackAttribute(typeof(LuaCSFunction))]
-	static int _CreateSoldevio_Core_NNhhGameModelPool(IntPtr L)
+	static int _CreateSoldevio_Core_GameModelPool(IntPtr L)
 	{
 		try
 		{
@@ -43,7 +43,7 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 
 			if (count == 0)
 			{
-				NNhhGameModelPool obj = new NNhhGameModelPool();
+				GameModelPool obj = new GameModelPool();
 				ToLua.PushObject(L, obj);
 				return 1;
 			}
@@ -51,7 +51,7 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 			{
 				// luaL_throw raises a Lua error and does not return normally, so this return only
 				// satisfies the compiler.
-				return LuaDLL.luaL_throw(L, "invalid arguments to ctor method: Soldevio.Core.NNhhGameModelPool.New");
+				return LuaDLL.luaL_throw(L, "invalid arguments to ctor method: Soldevio.Core.GameModelPool.New");
 			}
 		}
 		catch (Exception e)
@@ -64,7 +64,7 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 	/// Static call: no self on the stack, so the level is argument 1 and not 2.
 	/// </summary>
 	[MonoPInvokeCallbackAttribute(typeof(LuaCSFunction))]
-	static int FFeeGetPoolType(IntPtr L)
+	static int GetPoolType(IntPtr L)
 	{
 		try
 		{
@@ -72,7 +72,7 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 			// Lua numbers are doubles; the cast truncates toward zero, so a level of 2.9 arrives
 			// as 2.
 			int level = (int)LuaDLL.luaL_checknumber(L, 1);
-			NNhhGameModelPool.NNggPoolTypeVo o = NNhhGameModelPool.FFeeGetPoolType(level);
+			GameModelPool.PoolTypeVo o = GameModelPool.GetPoolType(level);
 			ToLua.PushObject(L, o);
 			return 1;
 		}
@@ -83,14 +83,14 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 	}
 
 	[MonoPInvokeCallbackAttribute(typeof(LuaCSFunction))]
-	static int FFeeGetPath(IntPtr L)
+	static int GetPath(IntPtr L)
 	{
 		try
 		{
 			ToLua.CheckArgsCount(L, 2);
 			string reference = ToLua.CheckString(L, 1);
 			int level = (int)LuaDLL.luaL_checknumber(L, 2);
-			string o = NNhhGameModelPool.FFeeGetPath(reference, level);
+			string o = GameModelPool.GetPath(reference, level);
 			LuaDLL.lua_pushstring(L, o);
 			return 1;
 		}
@@ -108,7 +108,7 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 			// Count includes the pool itself at index 1, so a Lua call with two arguments in colon
 			// form gives 3.
 			ToLua.CheckArgsCount(L, 3);
-			NNhhGameModelPool obj = (NNhhGameModelPool)ToLua.CheckObject<NNhhGameModelPool>(L, 1);
+			GameModelPool obj = (GameModelPool)ToLua.CheckObject<GameModelPool>(L, 1);
 			string reference = ToLua.CheckString(L, 2);
 			int level = (int)LuaDLL.luaL_checknumber(L, 3);
 			bool o = obj.HaveSeed(reference, level);
@@ -127,12 +127,12 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 		try
 		{
 			ToLua.CheckArgsCount(L, 4);
-			NNhhGameModelPool obj = (NNhhGameModelPool)ToLua.CheckObject<NNhhGameModelPool>(L, 1);
+			GameModelPool obj = (GameModelPool)ToLua.CheckObject<GameModelPool>(L, 1);
 			string reference = ToLua.CheckString(L, 2);
 			int level = (int)LuaDLL.luaL_checknumber(L, 3);
 			// The callback must be a delegate built by GetSeedFinish below, or a Lua function
 			// tolua can convert to one.
-			NNhhGameModelPool.GetSeedFinish finish = (NNhhGameModelPool.GetSeedFinish)ToLua.CheckDelegate<NNhhGameModelPool.GetSeedFinish>(L, 4);
+			GameModelPool.GetSeedFinish finish = (GameModelPool.GetSeedFinish)ToLua.CheckDelegate<GameModelPool.GetSeedFinish>(L, 4);
 			obj.SeedModel(reference, level, finish);
 			return 0;
 		}
@@ -153,20 +153,20 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 
 			if (count == 4)
 			{
-				NNhhGameModelPool obj = (NNhhGameModelPool)ToLua.CheckObject<NNhhGameModelPool>(L, 1);
+				GameModelPool obj = (GameModelPool)ToLua.CheckObject<GameModelPool>(L, 1);
 				string reference = ToLua.CheckString(L, 2);
 				int level = (int)LuaDLL.luaL_checknumber(L, 3);
-				NNhhGameModelPool.GetModeFinish finish = (NNhhGameModelPool.GetModeFinish)ToLua.CheckDelegate<NNhhGameModelPool.GetModeFinish>(L, 4);
+				GameModelPool.GetModeFinish finish = (GameModelPool.GetModeFinish)ToLua.CheckDelegate<GameModelPool.GetModeFinish>(L, 4);
 				bool o = obj.GetModel(reference, level, finish);
 				LuaDLL.lua_pushboolean(L, o);
 				return 1;
 			}
 			else if (count == 5)
 			{
-				NNhhGameModelPool obj = (NNhhGameModelPool)ToLua.CheckObject<NNhhGameModelPool>(L, 1);
+				GameModelPool obj = (GameModelPool)ToLua.CheckObject<GameModelPool>(L, 1);
 				string reference = ToLua.CheckString(L, 2);
 				int level = (int)LuaDLL.luaL_checknumber(L, 3);
-				NNhhGameModelPool.GetModeFinish finish = (NNhhGameModelPool.GetModeFinish)ToLua.CheckDelegate<NNhhGameModelPool.GetModeFinish>(L, 4);
+				GameModelPool.GetModeFinish finish = (GameModelPool.GetModeFinish)ToLua.CheckDelegate<GameModelPool.GetModeFinish>(L, 4);
 				int depr = (int)LuaDLL.luaL_checknumber(L, 5);
 				bool o = obj.GetModel(reference, level, finish, depr);
 				LuaDLL.lua_pushboolean(L, o);
@@ -176,7 +176,7 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 			{
 				// Any other count, including a missing callback, is rejected here before the pool
 				// is touched.
-				return LuaDLL.luaL_throw(L, "invalid arguments to method: Soldevio.Core.NNhhGameModelPool.GetModel");
+				return LuaDLL.luaL_throw(L, "invalid arguments to method: Soldevio.Core.GameModelPool.GetModel");
 			}
 		}
 		catch (Exception e)
@@ -191,10 +191,10 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 		try
 		{
 			ToLua.CheckArgsCount(L, 2);
-			NNhhGameModelPool obj = (NNhhGameModelPool)ToLua.CheckObject<NNhhGameModelPool>(L, 1);
-			// The model must be a NNhhGameModelItem userdata; nil or another type fails the check
+			GameModelPool obj = (GameModelPool)ToLua.CheckObject<GameModelPool>(L, 1);
+			// The model must be a GameModelItem userdata; nil or another type fails the check
 			// and raises a Lua error.
-			NNhhGameModelItem model = (NNhhGameModelItem)ToLua.CheckObject<NNhhGameModelItem>(L, 2);
+			GameModelItem model = (GameModelItem)ToLua.CheckObject<GameModelItem>(L, 2);
 			obj.FreeModel(model);
 			return 0;
 		}
@@ -210,8 +210,8 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 		try
 		{
 			ToLua.CheckArgsCount(L, 2);
-			NNhhGameModelPool obj = (NNhhGameModelPool)ToLua.CheckObject<NNhhGameModelPool>(L, 1);
-			NNhhGameModelItem model = (NNhhGameModelItem)ToLua.CheckObject<NNhhGameModelItem>(L, 2);
+			GameModelPool obj = (GameModelPool)ToLua.CheckObject<GameModelPool>(L, 1);
+			GameModelItem model = (GameModelItem)ToLua.CheckObject<GameModelItem>(L, 2);
 			obj.DestroyModel(model);
 			return 0;
 		}
@@ -227,7 +227,7 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 		try
 		{
 			ToLua.CheckArgsCount(L, 3);
-			NNhhGameModelPool obj = (NNhhGameModelPool)ToLua.CheckObject<NNhhGameModelPool>(L, 1);
+			GameModelPool obj = (GameModelPool)ToLua.CheckObject<GameModelPool>(L, 1);
 			string reference = ToLua.CheckString(L, 2);
 			int level = (int)LuaDLL.luaL_checknumber(L, 3);
 			obj.UnLoad(reference, level);
@@ -249,20 +249,20 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 
 			if (count == 1)
 			{
-				NNhhGameModelPool obj = (NNhhGameModelPool)ToLua.CheckObject<NNhhGameModelPool>(L, 1);
+				GameModelPool obj = (GameModelPool)ToLua.CheckObject<GameModelPool>(L, 1);
 				obj.DestroyAll();
 				return 0;
 			}
 			else if (count == 2)
 			{
-				NNhhGameModelPool obj = (NNhhGameModelPool)ToLua.CheckObject<NNhhGameModelPool>(L, 1);
+				GameModelPool obj = (GameModelPool)ToLua.CheckObject<GameModelPool>(L, 1);
 				int depr = (int)LuaDLL.luaL_checknumber(L, 2);
 				obj.DestroyAll(depr);
 				return 0;
 			}
 			else
 			{
-				return LuaDLL.luaL_throw(L, "invalid arguments to method: Soldevio.Core.NNhhGameModelPool.DestroyAll");
+				return LuaDLL.luaL_throw(L, "invalid arguments to method: Soldevio.Core.GameModelPool.DestroyAll");
 			}
 		}
 		catch (Exception e)
@@ -279,7 +279,7 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 	{
 		try
 		{
-			LuaDLL.lua_pushnumber(L, NNhhGameModelPool.fltAutoClearTime);
+			LuaDLL.lua_pushnumber(L, GameModelPool.fltAutoClearTime);
 			return 1;
 		}
 		catch (Exception e)
@@ -289,15 +289,15 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 	}
 
 	[MonoPInvokeCallbackAttribute(typeof(LuaCSFunction))]
-	static int get_oOppdicLiveAcross(IntPtr L)
+	static int get_dicLiveAcross(IntPtr L)
 	{
 		object o = null;
 
 		try
 		{
 			o = ToLua.ToObject(L, 1);
-			NNhhGameModelPool obj = (NNhhGameModelPool)o;
-			Dictionary<int, List<string>> ret = obj.oOppdicLiveAcross;
+			GameModelPool obj = (GameModelPool)o;
+			Dictionary<int, List<string>> ret = obj.dicLiveAcross;
 			// PushSealed hands Lua a reference to the live dictionary, not a snapshot, so edits
 			// from Lua show up in the pool.
 			ToLua.PushSealed(L, ret);
@@ -307,7 +307,7 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 		{
 			// o stays null when index 1 is not the pool, and the message then reports indexing a
 			// nil value.
-			return LuaDLL.toluaL_exception(L, e, o, "attempt to index oOppdicLiveAcross on a nil value");
+			return LuaDLL.toluaL_exception(L, e, o, "attempt to index dicLiveAcross on a nil value");
 		}
 	}
 
@@ -319,7 +319,7 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 			// The value is at index 2 because tolua passes the table or object first, even for a
 			// static setter.
 			float arg0 = (float)LuaDLL.luaL_checknumber(L, 2);
-			NNhhGameModelPool.fltAutoClearTime = arg0;
+			GameModelPool.fltAutoClearTime = arg0;
 			return 0;
 		}
 		catch (Exception e)
@@ -329,26 +329,26 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 	}
 
 	[MonoPInvokeCallbackAttribute(typeof(LuaCSFunction))]
-	static int set_oOppdicLiveAcross(IntPtr L)
+	static int set_dicLiveAcross(IntPtr L)
 	{
 		object o = null;
 
 		try
 		{
 			o = ToLua.ToObject(L, 1);
-			NNhhGameModelPool obj = (NNhhGameModelPool)o;
+			GameModelPool obj = (GameModelPool)o;
 			Dictionary<int, List<string>> arg0 = (Dictionary<int, List<string>>)ToLua.CheckObject(L, 2, typeof(Dictionary<int, List<string>>));
-			obj.oOppdicLiveAcross = arg0;
+			obj.dicLiveAcross = arg0;
 			return 0;
 		}
 		catch (Exception e)
 		{
-			return LuaDLL.toluaL_exception(L, e, o, "attempt to index oOppdicLiveAcross on a nil value");
+			return LuaDLL.toluaL_exception(L, e, o, "attempt to index dicLiveAcross on a nil value");
 		}
 	}
 
 	[MonoPInvokeCallbackAttribute(typeof(LuaCSFunction))]
-	static int Soldevio_Core_NNhhGameModelPool_GetSeedFinish(IntPtr L)
+	static int Soldevio_Core_GameModelPool_GetSeedFinish(IntPtr L)
 	{
 		try
 		{
@@ -359,13 +359,13 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 			{
 				// With only a function, the delegate calls it plainly. With a second table, that
 				// table is passed as self so Lua methods can be bound.
-				Delegate arg0 = DelegateTraits<NNhhGameModelPool.GetSeedFinish>.Create(func);
+				Delegate arg0 = DelegateTraits<GameModelPool.GetSeedFinish>.Create(func);
 				ToLua.Push(L, arg0);
 			}
 			else
 			{
 				LuaTable self = ToLua.CheckLuaTable(L, 2);
-				Delegate arg0 = DelegateTraits<NNhhGameModelPool.GetSeedFinish>.Create(func, self);
+				Delegate arg0 = DelegateTraits<GameModelPool.GetSeedFinish>.Create(func, self);
 				ToLua.Push(L, arg0);
 			}
 
@@ -378,7 +378,7 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 	}
 
 	[MonoPInvokeCallbackAttribute(typeof(LuaCSFunction))]
-	static int Soldevio_Core_NNhhGameModelPool_GetModeFinish(IntPtr L)
+	static int Soldevio_Core_GameModelPool_GetModeFinish(IntPtr L)
 	{
 		try
 		{
@@ -387,13 +387,13 @@ public class Soldevio_Core_NNhhGameModelPoolWrap
 
 			if (count == 1)
 			{
-				Delegate arg0 = DelegateTraits<NNhhGameModelPool.GetModeFinish>.Create(func);
+				Delegate arg0 = DelegateTraits<GameModelPool.GetModeFinish>.Create(func);
 				ToLua.Push(L, arg0);
 			}
 			else
 			{
 				LuaTable self = ToLua.CheckLuaTable(L, 2);
-				Delegate arg0 = DelegateTraits<NNhhGameModelPool.GetModeFinish>.Create(func, self);
+				Delegate arg0 = DelegateTraits<GameModelPool.GetModeFinish>.Create(func, self);
 				ToLua.Push(L, arg0);
 			}
 

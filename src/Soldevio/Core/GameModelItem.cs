@@ -5,7 +5,7 @@ namespace Soldevio.Core
     /// <summary>
     /// A model taken from the pool; its gameObject is null once the pool has destroyed it.
     /// </summary>
-    public class NNhhGameModelItem
+    public class GameModelItem
     {
         public string strPath;
         public GameObject gameObject;

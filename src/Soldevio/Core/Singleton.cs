@@ -1,6 +1,6 @@
 namespace Soldevio.Core
 {
-    public class NNhhSingleton<T> where T : class, new()
+    public class Singleton<T> where T : class, new()
     {
         static T m_instance;
 
