@@ -6,7 +6,7 @@ public static class LuaBinder
     {
         L.BeginModule("Soldevio.Core");
         Soldevio_Core_GameModelPoolWrap.Register(L);
-        Soldevio_Core_NNhhGameNetWorkWrap.Register(L);
+        Soldevio_Core_GameNetWorkWrap.Register(L);
         L.EndModule();
     }
 }

@@ -6,8 +6,8 @@ public class BindingTests : GameTest
     [Fact]
     public void BindsThePoolAndTheNetworkUnderSoldevioCore()
     {
-        Assert.Equal("Soldevio.Core.GameModelPool Soldevio.Core.NNhhGameNetWork", NewLua().DoString(
-            "return tostring(Soldevio.Core.GameModelPool.New()) .. ' ' .. tostring(Soldevio.Core.NNhhGameNetWork.New())"));
+        Assert.Equal("Soldevio.Core.GameModelPool Soldevio.Core.GameNetWork", NewLua().DoString(
+            "return tostring(Soldevio.Core.GameModelPool.New()) .. ' ' .. tostring(Soldevio.Core.GameNetWork.New())"));
     }
 
     [Theory]
@@ -19,7 +19,7 @@ public class BindingTests : GameTest
     public void WrongCallsRaiseLuaErrors(string chunk, string message)
     {
         LuaException e = Assert.Throws<LuaException>(() => NewLua().DoString(
-            "Pool, Net = Soldevio.Core.GameModelPool, Soldevio.Core.NNhhGameNetWork\n" + chunk));
+            "Pool, Net = Soldevio.Core.GameModelPool, Soldevio.Core.GameNetWork\n" + chunk));
         Assert.EndsWith(message, e.Message);
     }
 }

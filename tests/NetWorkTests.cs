@@ -18,7 +18,7 @@ public class NetWorkTests : GameTest
             await client.GetStream().CopyToAsync(client.GetStream());
         });
         LuaState L = NewLua();
-        L.DoString($@"net = Soldevio.Core.NNhhGameNetWork.New()
+        L.DoString($@"net = Soldevio.Core.GameNetWork.New()
             net:ConnectGame('127.0.0.1', {((IPEndPoint)listener.LocalEndpoint).Port})
             got = {{}}
             net.onSocketMessage = function(id, payload) got[#got + 1] = id .. ':' .. payload end
@@ -32,7 +32,7 @@ public class NetWorkTests : GameTest
     [Fact]
     public void ARefusedConnectionAndWrongArgumentsAreLuaErrors()
     {
-        Assert.Equal(true, NewLua().DoString(@"local net = Soldevio.Core.NNhhGameNetWork.New()
+        Assert.Equal(true, NewLua().DoString(@"local net = Soldevio.Core.GameNetWork.New()
             return not pcall(net.ConnectGame, net, '127.0.0.1', 1) and not net.bConnected
                 and not pcall(net.SendMessage, net, 1, nil) and not pcall(function() net.onSocketMessage = 5 end)"));
     }

@@ -10,14 +10,14 @@ namespace Soldevio.Core
     /// A TCP connection carrying messages framed as the subscribe id, the payload's length and the
     /// payload. Its own thread only queues what arrives.
     /// </summary>
-    public class NNhhTcpSocketClient
+    public class TcpSocketClient
     {
         readonly TcpClient m_client;
         readonly BinaryWriter m_writer;
-        public readonly ConcurrentQueue<KeyValuePair<ushort, byte[]>> oOppqueueReceive = new ConcurrentQueue<KeyValuePair<ushort, byte[]>>();
+        public readonly ConcurrentQueue<KeyValuePair<ushort, byte[]>> queueReceive = new ConcurrentQueue<KeyValuePair<ushort, byte[]>>();
         public volatile bool bConnected;
 
-        public NNhhTcpSocketClient(string url, int port)
+        public TcpSocketClient(string url, int port)
         {
             m_client = new TcpClient(url, port);
             m_writer = new BinaryWriter(m_client.GetStream());
@@ -33,7 +33,7 @@ namespace Soldevio.Core
                 while (true)
                 {
                     ushort id = reader.ReadUInt16();
-                    oOppqueueReceive.Enqueue(new KeyValuePair<ushort, byte[]>(id, reader.ReadBytes(reader.ReadInt32())));
+                    queueReceive.Enqueue(new KeyValuePair<ushort, byte[]>(id, reader.ReadBytes(reader.ReadInt32())));
                 }
             }
             catch (IOException)

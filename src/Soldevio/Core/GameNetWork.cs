@@ -4,13 +4,13 @@ namespace Soldevio.Core
 {
     public delegate void OnLuaSocketMessage(ushort subScribeId, byte[] bytes);
 
-    public class NNhhGameNetWork : Singleton<NNhhGameNetWork>
+    public class GameNetWork : Singleton<GameNetWork>
     {
         public static byte[] emptyBytes = new byte[0];
 
         public OnLuaSocketMessage onSocketMessage;
 
-        public NNhhTcpSocketClient gameSocket { get; private set; }
+        public TcpSocketClient gameSocket { get; private set; }
 
         public bool bConnected
         {
@@ -23,7 +23,7 @@ namespace Soldevio.Core
         public void ConnectGame(string url, int port)
         {
             Clear();
-            gameSocket = new NNhhTcpSocketClient(url, port);
+            gameSocket = new TcpSocketClient(url, port);
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace Soldevio.Core
         public void Update(float dt, float unscaleDeltaTime)
         {
             KeyValuePair<ushort, byte[]> message;
-            while (null != gameSocket && gameSocket.oOppqueueReceive.TryDequeue(out message))
+            while (null != gameSocket && gameSocket.queueReceive.TryDequeue(out message))
             {
                 onSocketMessage?.Invoke(message.Key, message.Value);
             }

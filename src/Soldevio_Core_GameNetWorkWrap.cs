@@ -6,17 +6,17 @@ using LuaInterface;
 /// Binds the game network singleton to Lua. bConnected and gameSocket have no setter, so Lua can
 /// read them but not assign them.
 /// </summary>
-public class Soldevio_Core_NNhhGameNetWorkWrap
+public class Soldevio_Core_GameNetWorkWrap
 {
 	public static void Register(LuaState L)
 	{
-		L.BeginClass(typeof(NNhhGameNetWork), typeof(Singleton<NNhhGameNetWork>), null);
+		L.BeginClass(typeof(GameNetWork), typeof(Singleton<GameNetWork>), null);
 		L.RegFunction("Clear", Clear);
 		L.RegFunction("ConnectGame", ConnectGame);
 		L.RegFunction("Disconnect", Disconnect);
 		L.RegFunction("Update", Update);
 		L.RegFunction("SendMessage", SendMessage);
-		L.RegFunction("New", _CreateSoldevio_Core_NNhhGameNetWork);
+		L.RegFunction("New", _CreateSoldevio_Core_GameNetWork);
 		L.RegFunction("__tostring", ToLua.op_ToString);
 		L.RegVar("onSocketMessage", get_onSocketMessage, set_onSocketMessage);
 		L.RegVar("emptyBytes", get_emptyBytes, set_emptyBytes);
@@ -27,19 +27,19 @@ public class Soldevio_Core_NNhhGameNetWorkWrap
 		L.EndClass();
 	}
 	[MonoPInvokeCallbackAttribute(typeof(LuaCSFunction))]
-	static int _CreateSoldevio_Core_NNhhGameNetWork(IntPtr L)
+	static int _CreateSoldevio_Core_GameNetWork(IntPtr L)
 	{
 		try
 		{
 			int count = LuaDLL.lua_gettop(L);
 			if (count == 0)
 			{
-				NNhhGameNetWork obj = new NNhhGameNetWork();
+				GameNetWork obj = new GameNetWork();
 				ToLua.PushObject(L, obj);
 				return 1;
 			}else
 			{
-				return LuaDLL.luaL_throw(L, "invalid arguments to ctor method: Soldevio.Core.NNhhGameNetWork.New");
+				return LuaDLL.luaL_throw(L, "invalid arguments to ctor method: Soldevio.Core.GameNetWork.New");
 			}
 		}
 		catch(Exception e)
@@ -53,7 +53,7 @@ public class Soldevio_Core_NNhhGameNetWorkWrap
 		try
 		{
 			ToLua.CheckArgsCount(L, 1);
-			NNhhGameNetWork obj = (NNhhGameNetWork)ToLua.CheckObject<NNhhGameNetWork>(L, 1);
+			GameNetWork obj = (GameNetWork)ToLua.CheckObject<GameNetWork>(L, 1);
 			obj.Clear();
 			return 0;
 		}
@@ -69,7 +69,7 @@ public class Soldevio_Core_NNhhGameNetWorkWrap
 		{
 			// Self plus url and port. The port is a truncated double, so 8080.7 becomes 8080.
 			ToLua.CheckArgsCount(L, 3);
-			NNhhGameNetWork obj = (NNhhGameNetWork)ToLua.CheckObject<NNhhGameNetWork>(L, 1);
+			GameNetWork obj = (GameNetWork)ToLua.CheckObject<GameNetWork>(L, 1);
 			string url = ToLua.CheckString(L, 2);
 			int port = (int)LuaDLL.luaL_checknumber(L, 3);
 			obj.ConnectGame(url, port);
@@ -86,7 +86,7 @@ public class Soldevio_Core_NNhhGameNetWorkWrap
 		try
 		{
 			ToLua.CheckArgsCount(L, 1);
-			NNhhGameNetWork obj = (NNhhGameNetWork)ToLua.CheckObject<NNhhGameNetWork>(L, 1);
+			GameNetWork obj = (GameNetWork)ToLua.CheckObject<GameNetWork>(L, 1);
 			obj.Disconnect();
 			return 0;
 		}
@@ -103,7 +103,7 @@ public class Soldevio_Core_NNhhGameNetWorkWrap
 			// Self plus two time deltas; both are required, so Lua must supply the unscaled delta
 			// even if it is unused.
 			ToLua.CheckArgsCount(L, 3);
-			NNhhGameNetWork obj = (NNhhGameNetWork)ToLua.CheckObject<NNhhGameNetWork>(L, 1);
+			GameNetWork obj = (GameNetWork)ToLua.CheckObject<GameNetWork>(L, 1);
 			float dt = (float)LuaDLL.luaL_checknumber(L, 2);
 			float unscaleDeltaTime = (float)LuaDLL.luaL_checknumber(L, 3);
 			obj.Update(dt, unscaleDeltaTime);
@@ -123,7 +123,7 @@ public class Soldevio_Core_NNhhGameNetWorkWrap
 			int count = LuaDLL.lua_gettop(L);
 			if (count == 2)
 			{
-				NNhhGameNetWork obj = (NNhhGameNetWork)ToLua.CheckObject<NNhhGameNetWork>(L, 1);
+				GameNetWork obj = (GameNetWork)ToLua.CheckObject<GameNetWork>(L, 1);
 				// The cast to ushort comes after double-to-int conversion. An out-of-range id such
 				// as 65536 does not raise an error here and wraps silently.
 				ushort subScribeId = (ushort)LuaDLL.luaL_checknumber(L, 2);
@@ -132,7 +132,7 @@ public class Soldevio_Core_NNhhGameNetWorkWrap
 			}
 			else if (count == 3)
 			{
-				NNhhGameNetWork obj = (NNhhGameNetWork)ToLua.CheckObject<NNhhGameNetWork>(L, 1);
+				GameNetWork obj = (GameNetWork)ToLua.CheckObject<GameNetWork>(L, 1);
 				ushort subScribeId = (ushort)LuaDLL.luaL_checknumber(L, 2);
 				// CheckByteBuffer expects a Lua string or byte buffer; nil or another type raises
 				// a Lua error.
@@ -142,7 +142,7 @@ public class Soldevio_Core_NNhhGameNetWorkWrap
 			}
 			else
 			{
-				return LuaDLL.luaL_throw(L, "invalid arguments to method: Soldevio.Core.NNhhGameNetWork.SendMessage");
+				return LuaDLL.luaL_throw(L, "invalid arguments to method: Soldevio.Core.GameNetWork.SendMessage");
 			}
 		}
 		catch(Exception e)
@@ -157,7 +157,7 @@ public class Soldevio_Core_NNhhGameNetWorkWrap
 		try
 		{
 			o = ToLua.ToObject(L, 1);
-			NNhhGameNetWork obj = (NNhhGameNetWork)o;
+			GameNetWork obj = (GameNetWork)o;
 			OnLuaSocketMessage ret = obj.onSocketMessage;
 			ToLua.Push(L, ret);
 			return 1;
@@ -174,7 +174,7 @@ public class Soldevio_Core_NNhhGameNetWorkWrap
 		{
 			// The shared static array is pushed, not a copy. A setter replaces it for every
 			// caller.
-			ToLua.Push(L, NNhhGameNetWork.emptyBytes);
+			ToLua.Push(L, GameNetWork.emptyBytes);
 			return 1;
 		}
 		catch(Exception e)
@@ -189,7 +189,7 @@ public class Soldevio_Core_NNhhGameNetWorkWrap
 		try
 		{
 			o = ToLua.ToObject(L, 1);
-			NNhhGameNetWork obj = (NNhhGameNetWork)o;
+			GameNetWork obj = (GameNetWork)o;
 			bool ret = obj.bConnected;
 			LuaDLL.lua_pushboolean(L, ret);
 			return 1;
@@ -206,8 +206,8 @@ public class Soldevio_Core_NNhhGameNetWorkWrap
 		try
 		{
 			o = ToLua.ToObject(L, 1);
-			NNhhGameNetWork obj = (NNhhGameNetWork)o;
-			NNhhTcpSocketClient ret = obj.gameSocket;
+			GameNetWork obj = (GameNetWork)o;
+			TcpSocketClient ret = obj.gameSocket;
 			ToLua.PushObject(L, ret);
 			return 1;
 		}
@@ -223,7 +223,7 @@ public class Soldevio_Core_NNhhGameNetWorkWrap
 		try
 		{
 			o = ToLua.ToObject(L, 1);
-			NNhhGameNetWork obj = (NNhhGameNetWork)o;
+			GameNetWork obj = (GameNetWork)o;
 			// The delegate must be convertible from a Lua function; assigning nil or another value
 			// fails the check.
 			OnLuaSocketMessage arg0 = (OnLuaSocketMessage)ToLua.CheckDelegate<OnLuaSocketMessage>(L, 2);
@@ -241,7 +241,7 @@ public class Soldevio_Core_NNhhGameNetWorkWrap
 		try
 		{
 			byte[] arg0 = ToLua.CheckByteBuffer(L, 2);
-			NNhhGameNetWork.emptyBytes = arg0;
+			GameNetWork.emptyBytes = arg0;
 			return 0;
 		}
 		catch(Exception e)
