@@ -13,7 +13,7 @@ try
 {
     if (args.Length > 1)
     {
-        NNhhResourcePath.oOppstrServerUrl = args[1];
+        ResourcePath.strServerUrl = args[1];
         UpdateParmsData.isUpdate = true;
         SilentDownManager.Instance.StartSilentDown();
     }

@@ -21,8 +21,8 @@ public abstract class GameTest
     protected GameTest()
     {
         Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
-        NNhhResourcePath.oOppstrServerUrl = new Uri(server).AbsoluteUri;
-        NNhhUpdateManager.Instance.dataFileVersion.Clear();
+        ResourcePath.strServerUrl = new Uri(server).AbsoluteUri;
+        UpdateManager.Instance.dataFileVersion.Clear();
         GameModelPool.fltAutoClearTime = 60;
     }
 
@@ -43,11 +43,11 @@ public abstract class GameTest
         }
     }
 
-    protected static bool IsLocal(string name) => NNhhResourcePath.FFeeExitsLocalFile(name);
+    protected static bool IsLocal(string name) => ResourcePath.ExistsLocalFile(name);
 
     protected static void WriteLocal(string name, string text)
     {
-        string path = NNhhResourcePath.FFeeGetDecompressFilePath(name);
+        string path = ResourcePath.GetDecompressFilePath(name);
         Directory.CreateDirectory(Path.GetDirectoryName(path));
         File.WriteAllText(path, text);
     }

@@ -32,7 +32,7 @@ public class SilentDownTests : GameTest
         Assert.True(IsLocal("ui/a.txt") && IsLocal("b.txt"));
         Assert.False(IsLocal("c.txt"));
         Assert.Equal(5, manager.intTotalNum);
-        string saved = File.ReadAllText(NNhhResourcePath.FFeeGetDecompressFilePath("assetlist"));
+        string saved = File.ReadAllText(ResourcePath.GetDecompressFilePath("assetlist"));
         Assert.Equal(["b.txt", "ui/a.txt"], JsonMapper.ToObject<UpdateFileInfoDic>(saved).Keys.Order());
         Assert.Equal(version, PlayerPrefs.GetString("SilentDownNumber"));
     }
@@ -62,7 +62,7 @@ public class SilentDownTests : GameTest
     public void StopEndsTheDownloadAndLaterDownFileCalls()
     {
         ServeList(Serve("e.txt", "e"));
-        NNhhUpdateManager.Instance.dataFileVersion["e.txt"] = new UpdateFileInfo { name = "e.txt", location = 1 };
+        UpdateManager.Instance.dataFileVersion["e.txt"] = new UpdateFileInfo { name = "e.txt", location = 1 };
         UpdateParmsData.isUpdate = true;
         manager.StartSilentDown();
         manager.StopSilentDown();
@@ -76,7 +76,7 @@ public class SilentDownTests : GameTest
     {
         Serve("f.txt", "f");
         Serve("g.txt", "g");
-        NNhhUpdateManager.Instance.dataFileVersion["f.txt"] = new UpdateFileInfo { name = "f.txt", location = 1 };
+        UpdateManager.Instance.dataFileVersion["f.txt"] = new UpdateFileInfo { name = "f.txt", location = 1 };
         UpdateParmsData.isUpdate = false;
         manager.StartSilentDown();
         manager.DownFile(["f.txt", "g.txt"]);

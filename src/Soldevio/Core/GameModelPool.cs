@@ -36,7 +36,7 @@ namespace Soldevio.Core
         /// </summary>
         public Dictionary<int, List<string>> dicLiveAcross = new Dictionary<int, List<string>>();
 
-        readonly Dictionary<string, NhABWwwLoader> m_dicSeed = new Dictionary<string, NhABWwwLoader>();
+        readonly Dictionary<string, ABWwwLoader> m_dicSeed = new Dictionary<string, ABWwwLoader>();
         readonly List<GameModelItem> m_listItem = new List<GameModelItem>();
 
         public static PoolTypeVo GetPoolType(int level)
@@ -64,16 +64,16 @@ namespace Soldevio.Core
         {
             if (!m_dicSeed.ContainsKey(path))
             {
-                if (!NNhhResourcePath.FFeeExitsLocalFile(path))
+                if (!ResourcePath.ExistsLocalFile(path))
                 {
                     yield return SilentDownManager.Instance.StartCoroutine(SilentDownManager.Instance.DownFileSyn(path));
                 }
-                NhABWwwLoader loader = new NhABWwwLoader(NNhhResourcePath.FFeeGetDecompressFilePath(path), false, false);
-                yield return loader.FFeeLoadAsync(null, -1);
+                ABWwwLoader loader = new ABWwwLoader(ResourcePath.GetDecompressFilePath(path), false, false);
+                yield return loader.LoadAsync(null, -1);
                 // Another call may have seeded the same model meanwhile.
-                if (null != loader.FFeeMainAsset<GameObject>() && !m_dicSeed.TryAdd(path, loader))
+                if (null != loader.MainAsset<GameObject>() && !m_dicSeed.TryAdd(path, loader))
                 {
-                    loader.FFeeUnload(true);
+                    loader.Unload(true);
                 }
             }
             finish(m_dicSeed.ContainsKey(path));
@@ -88,9 +88,9 @@ namespace Soldevio.Core
             AutoClear();
             string path = GetPath(reference, level);
             GameModelItem item = m_listItem.Find(o => o.strPath == path && o.fltFreeTime >= 0);
-            if (null == item && m_dicSeed.TryGetValue(path, out NhABWwwLoader seed))
+            if (null == item && m_dicSeed.TryGetValue(path, out ABWwwLoader seed))
             {
-                item = new GameModelItem { strPath = path, gameObject = Object.Instantiate(seed.FFeeMainAsset<GameObject>()) };
+                item = new GameModelItem { strPath = path, gameObject = Object.Instantiate(seed.MainAsset<GameObject>()) };
                 m_listItem.Add(item);
             }
             if (null == item)
@@ -152,9 +152,9 @@ namespace Soldevio.Core
             {
                 DestroyModel(item);
             }
-            if (m_dicSeed.Remove(path, out NhABWwwLoader seed))
+            if (m_dicSeed.Remove(path, out ABWwwLoader seed))
             {
-                seed.FFeeUnload(true);
+                seed.Unload(true);
             }
         }
 

@@ -45,7 +45,7 @@ namespace Soldevio.Resource
         private bool m_isDowing = false;
 
         List<UpdateFileInfo> m_listResDown = null; //下载队列
-        NNhhDownResHelper m_downHelper = null; //下载队列
+        DownResHelper m_downHelper = null; //下载队列
 
 
 
@@ -57,11 +57,11 @@ namespace Soldevio.Resource
         {
             get
             {
-                return NNhhDownResHelper.oOppintMultiCount;
+                return DownResHelper.intMultiCount;
             }
             set
             {
-                NNhhDownResHelper.oOppintMultiCount = value;
+                DownResHelper.intMultiCount = value;
             }
         }
 
@@ -78,7 +78,7 @@ namespace Soldevio.Resource
             {
                 if (null != m_downHelper)
                 {
-                    return m_downHelper.oOppIntTotalCount;
+                    return m_downHelper.intTotalCount;
                 }
                 return 0;
             }
@@ -108,7 +108,7 @@ namespace Soldevio.Resource
             {
 
 
-                m_downHelper = new NNhhDownResHelper(this, NNhhUpdateManager.Instance.dataFileVersion, OnDownProcess);
+                m_downHelper = new DownResHelper(this, UpdateManager.Instance.dataFileVersion, OnDownProcess);
                 bool bllFirtUpdate = false;
                 // A missing "SilentDownNumber", or one that differs from the stored
                 // "VersionNumber", means this version has not finished a background download yet.
@@ -147,7 +147,7 @@ namespace Soldevio.Resource
                 // DownFileSyn can still fetch single files.
                 if (null == m_downHelper)
                 {
-                    m_downHelper = new NNhhDownResHelper(this, NNhhUpdateManager.Instance.dataFileVersion, OnDownProcess);
+                    m_downHelper = new DownResHelper(this, UpdateManager.Instance.dataFileVersion, OnDownProcess);
                 }
             }
         }
@@ -177,16 +177,16 @@ namespace Soldevio.Resource
             for (int i = 0, intLen = files.Length; i < intLen; i++)
             {
                 str = files[i];
-                if (NNhhUpdateManager.Instance.FFeeGetResLocation(str) == 1)
+                if (UpdateManager.Instance.GetResLocation(str) == 1)
                 {
-                    if (!NNhhResourcePath.FFeeExitsLocalFile(str))
+                    if (!ResourcePath.ExistsLocalFile(str))
                     {
                         file = new UpdateFileInfo();
                         file.name = str;
                         file.size = 0;
                         file.md5 = String.Empty;
                         file.location =
-                            (int)NNhhUpdateManager.EResLocation.StreamingAssetsClientCache;
+                            (int)UpdateManager.EResLocation.StreamingAssetsClientCache;
 
                         listFiles.Add(file);
                     }
@@ -208,7 +208,7 @@ namespace Soldevio.Resource
             int intDownType = 0;
             if (null == m_downHelper)
             {
-                m_downHelper = new NNhhDownResHelper(this, NNhhUpdateManager.Instance.dataFileVersion, OnDownProcess);
+                m_downHelper = new DownResHelper(this, UpdateManager.Instance.dataFileVersion, OnDownProcess);
             }
             if (null != m_downHelper)
             {
@@ -223,13 +223,13 @@ namespace Soldevio.Resource
                     fileInfo.size = 0;
                     fileInfo.md5 = String.Empty;
                     fileInfo.location =
-                        (int)NNhhUpdateManager.EResLocation.StreamingAssetsClientCache;
+                        (int)UpdateManager.EResLocation.StreamingAssetsClientCache;
                     // Removes any queued entry for this file before loading it directly, so the
                     // queue does not download it again.
                     m_downHelper.RemoveDownFile(file);
 
 
-                    yield return StartCoroutine(m_downHelper.FFeeLoad(fileInfo));
+                    yield return StartCoroutine(m_downHelper.Load(fileInfo));
 
 
                 }
@@ -247,7 +247,7 @@ namespace Soldevio.Resource
 
         IEnumerator OnStartSilentDown(System.Action onEnd)
         {
-            NNhhUpdateManager updateManager = NNhhUpdateManager.Instance;
+            UpdateManager updateManager = UpdateManager.Instance;
 
 
             UpdateFileInfoDic dataFileInfoLocal = updateManager.dataFileVersion;
@@ -291,21 +291,21 @@ namespace Soldevio.Resource
 
                     m_downHelper.InsertDownList(listDown, 0, false);
                     yield return m_downHelper;
-                    if (m_downHelper.oOpplistFail.Count == 0)
+                    if (m_downHelper.listFail.Count == 0)
                     {
                         break;
                     }
                     else
                     {
                         yield return new WaitForSeconds(2.0f);
-                        NNhhWaitForGetDownList waitforGetDownList = new
-                            NNhhWaitForGetDownList(m_downHelper.oOpplistFail);
+                        WaitForGetDownList waitforGetDownList = new
+                            WaitForGetDownList(m_downHelper.listFail);
                         yield return waitforGetDownList;
 
-                        listDown = waitforGetDownList.oOppdownList;
+                        listDown = waitforGetDownList.downList;
                         // Clears the failure list after building the retry list, so the next round
                         // only reports files that fail again.
-                        m_downHelper.oOpplistFail.Clear();
+                        m_downHelper.listFail.Clear();
                         m_intTotalNum = listDown.Count;
                     }
                 }
@@ -314,7 +314,7 @@ namespace Soldevio.Resource
                 // Writes the local file list only when there was something to download, so an
                 // empty server list leaves the saved file unchanged.
                 LockWaitforFileWrite waitforWriteAssetlistFile = new LockWaitforFileWrite(
-                    NNhhResourcePath.FFeeGetDecompressFilePath(
+                    ResourcePath.GetDecompressFilePath(
                         "assetlist"), dataFileInfoLocal);
 
                 yield return waitforWriteAssetlistFile;
@@ -338,10 +338,10 @@ namespace Soldevio.Resource
         /// </summary>
         IEnumerator GetDownFileList()
         {
-            NhABWwwLoader serverMd5Loder = new NhABWwwLoader(
-                NNhhResourcePath.FFeeGetServerFilePath(assetDownListFileName), true, true);
-            yield return StartCoroutine(serverMd5Loder.FFeeLoadAsync(null, -1));
-            TextAsset objTxtServer = serverMd5Loder.FFeeMainAsset<TextAsset>();
+            ABWwwLoader serverMd5Loder = new ABWwwLoader(
+                ResourcePath.GetServerFilePath(assetDownListFileName), true, true);
+            yield return StartCoroutine(serverMd5Loder.LoadAsync(null, -1));
+            TextAsset objTxtServer = serverMd5Loder.MainAsset<TextAsset>();
             if (null == objTxtServer)
             {
 
@@ -350,7 +350,7 @@ namespace Soldevio.Resource
 
             if (objTxtServer.bytes.Length == 0)
             {
-                serverMd5Loder.FFeeUnload(true);
+                serverMd5Loder.Unload(true);
                 yield break;
             }
 
@@ -358,15 +358,15 @@ namespace Soldevio.Resource
             objTxtServer = null;
             // Unloads the loaded asset after its bytes have been copied out, so the asset does not
             // stay loaded during parsing.
-            serverMd5Loder.FFeeUnload(true);
+            serverMd5Loder.Unload(true);
             serverMd5Loder = null;
 
-            NNhhWaitForSerialze<UpdateFileInfoList> waitforSerial = new NNhhWaitForSerialze<UpdateFileInfoList>(byteMd5Server);
+            WaitForSerialze<UpdateFileInfoList> waitforSerial = new WaitForSerialze<UpdateFileInfoList>(byteMd5Server);
 
             yield return waitforSerial;
-            NNhhWaitForGetDownList waitforGetDownList = new NNhhWaitForGetDownList(waitforSerial.tObj.listResDown);
+            WaitForGetDownList waitforGetDownList = new WaitForGetDownList(waitforSerial.tObj.listResDown);
             yield return waitforGetDownList;
-            m_listResDown = waitforGetDownList.oOppdownList;
+            m_listResDown = waitforGetDownList.downList;
 
         }
 

@@ -23,22 +23,22 @@ namespace Soldevio.Resource
 
         public override bool keepWaiting
         {
-            get { return !NNhhResourcePath.FFeeExitsLocalFile(m_strFile) && Time.realtimeSinceStartup < m_fltEnd; }
+            get { return !ResourcePath.ExistsLocalFile(m_strFile) && Time.realtimeSinceStartup < m_fltEnd; }
         }
     }
 
     /// <summary>
     /// Keeps the files that are not on disk, or whose md5 differs from the local table.
     /// </summary>
-    public class NNhhWaitForGetDownList : CustomYieldInstruction
+    public class WaitForGetDownList : CustomYieldInstruction
     {
-        public List<UpdateFileInfo> oOppdownList;
+        public List<UpdateFileInfo> downList;
 
-        public NNhhWaitForGetDownList(List<UpdateFileInfo> list)
+        public WaitForGetDownList(List<UpdateFileInfo> list)
         {
-            UpdateFileInfoDic dataFileVersion = NNhhUpdateManager.Instance.dataFileVersion;
+            UpdateFileInfoDic dataFileVersion = UpdateManager.Instance.dataFileVersion;
             UpdateFileInfo local;
-            oOppdownList = list.FindAll(file => !NNhhResourcePath.FFeeExitsLocalFile(file.name)
+            downList = list.FindAll(file => !ResourcePath.ExistsLocalFile(file.name)
                 || !dataFileVersion.TryGetValue(file.name, out local) || local.md5 != file.md5);
         }
 
@@ -74,11 +74,11 @@ namespace Soldevio.Resource
         }
     }
 
-    public class NNhhWaitForSerialze<T> : CustomYieldInstruction
+    public class WaitForSerialze<T> : CustomYieldInstruction
     {
         public T tObj;
 
-        public NNhhWaitForSerialze(byte[] bytes)
+        public WaitForSerialze(byte[] bytes)
         {
             tObj = JsonMapper.ToObject<T>(Encoding.UTF8.GetString(bytes));
         }

@@ -4,7 +4,7 @@ using Soldevio.Core;
 
 namespace Soldevio.Resource
 {
-    public class NNhhUpdateManager : Singleton<NNhhUpdateManager>
+    public class UpdateManager : Singleton<UpdateManager>
     {
         public enum EResLocation
         {
@@ -18,13 +18,13 @@ namespace Soldevio.Resource
         /// <summary>
         /// Loads the local table that the last download saved.
         /// </summary>
-        public NNhhUpdateManager()
+        public UpdateManager()
         {
-            string path = NNhhResourcePath.FFeeGetDecompressFilePath("assetlist");
+            string path = ResourcePath.GetDecompressFilePath("assetlist");
             dataFileVersion = File.Exists(path) ? JsonMapper.ToObject<UpdateFileInfoDic>(File.ReadAllText(path)) : new UpdateFileInfoDic();
         }
 
-        public int FFeeGetResLocation(string name)
+        public int GetResLocation(string name)
         {
             UpdateFileInfo file;
             return dataFileVersion.TryGetValue(name, out file) ? file.location : (int)EResLocation.StreamingAssets;

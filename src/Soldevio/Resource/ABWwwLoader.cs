@@ -7,14 +7,14 @@ namespace Soldevio.Resource
     /// <summary>
     /// Loads a text file or a bundle, from a local path or a remote address, and keeps its main asset.
     /// </summary>
-    public class NhABWwwLoader
+    public class ABWwwLoader
     {
         readonly string m_strUrl;
         readonly bool m_isText;
         AssetBundle m_bundle;
         UnityEngine.Object m_objMainAsset;
 
-        public NhABWwwLoader(string path, bool isText, bool isRemote)
+        public ABWwwLoader(string path, bool isText, bool isRemote)
         {
             m_strUrl = isRemote ? path : "file://" + path;
             m_isText = isText;
@@ -24,7 +24,7 @@ namespace Soldevio.Resource
         /// Waits for the file, intTimeOut seconds at the most (-1: no limit); the main asset stays
         /// null when it fails.
         /// </summary>
-        public IEnumerator FFeeLoadAsync(Action<NhABWwwLoader> onFinish, int intTimeOut)
+        public IEnumerator LoadAsync(Action<ABWwwLoader> onFinish, int intTimeOut)
         {
             WWW www = new WWW(m_strUrl);
             float fltEnd = Time.realtimeSinceStartup + intTimeOut;
@@ -47,12 +47,12 @@ namespace Soldevio.Resource
             onFinish?.Invoke(this);
         }
 
-        public T FFeeMainAsset<T>() where T : UnityEngine.Object
+        public T MainAsset<T>() where T : UnityEngine.Object
         {
             return m_objMainAsset as T;
         }
 
-        public void FFeeUnload(bool unloadAllLoadedObjects)
+        public void Unload(bool unloadAllLoadedObjects)
         {
             m_bundle?.Unload(unloadAllLoadedObjects);
             m_bundle = null;

@@ -8,15 +8,15 @@ using UnityEngine;
 namespace Soldevio.Resource
 {
     /// <summary>
-    /// Downloads its queue from the resource server, oOppintMultiCount files at once, into the local
+    /// Downloads its queue from the resource server, intMultiCount files at once, into the local
     /// folder and table; yielding it waits until the queue is done.
     /// </summary>
-    public class NNhhDownResHelper : CustomYieldInstruction
+    public class DownResHelper : CustomYieldInstruction
     {
-        public static int oOppintMultiCount = 2;
+        public static int intMultiCount = 2;
 
-        public int oOppIntTotalCount = 0;
-        public List<UpdateFileInfo> oOpplistFail = new List<UpdateFileInfo>();
+        public int intTotalCount = 0;
+        public List<UpdateFileInfo> listFail = new List<UpdateFileInfo>();
 
         readonly MonoBehaviour m_mono;
         readonly UpdateFileInfoDic m_dataFileVersion;
@@ -25,7 +25,7 @@ namespace Soldevio.Resource
         readonly List<UpdateFileInfo> m_listDowning = new List<UpdateFileInfo>();
         int m_intHasDown = 0;
 
-        public NNhhDownResHelper(MonoBehaviour mono, UpdateFileInfoDic dataFileVersion, Action<int, int, UpdateFileInfo> onProcess)
+        public DownResHelper(MonoBehaviour mono, UpdateFileInfoDic dataFileVersion, Action<int, int, UpdateFileInfo> onProcess)
         {
             m_mono = mono;
             m_dataFileVersion = dataFileVersion;
@@ -47,8 +47,8 @@ namespace Soldevio.Resource
                 m_listWait.Clear();
             }
             m_listWait.InsertRange(Math.Min(index, m_listWait.Count), list);
-            oOppIntTotalCount += list.Count;
-            FFeeDownNext();
+            intTotalCount += list.Count;
+            DownNext();
         }
 
         public UpdateFileInfo GetDownningFileInfo(string name)
@@ -61,41 +61,41 @@ namespace Soldevio.Resource
             m_listWait.RemoveAll(file => file.name == name);
         }
 
-        void FFeeDownNext()
+        void DownNext()
         {
-            while (m_listDowning.Count < oOppintMultiCount && 0 < m_listWait.Count)
+            while (m_listDowning.Count < intMultiCount && 0 < m_listWait.Count)
             {
                 UpdateFileInfo file = m_listWait[0];
                 m_listWait.RemoveAt(0);
-                m_mono.StartCoroutine(FFeeLoad(file));
+                m_mono.StartCoroutine(Load(file));
             }
         }
 
         /// <summary>
-        /// Downloads one file; a wrong md5 or a failed fetch puts it in oOpplistFail.
+        /// Downloads one file; a wrong md5 or a failed fetch puts it in listFail.
         /// </summary>
-        public IEnumerator FFeeLoad(UpdateFileInfo file)
+        public IEnumerator Load(UpdateFileInfo file)
         {
             m_listDowning.Add(file);
-            WWW www = new WWW(NNhhResourcePath.FFeeGetServerFilePath(file.name));
+            WWW www = new WWW(ResourcePath.GetServerFilePath(file.name));
             yield return www;
             m_listDowning.Remove(file);
             if (null == www.error && (string.IsNullOrEmpty(file.md5)
                 || Convert.ToHexString(MD5.HashData(www.bytes)).Equals(file.md5, StringComparison.OrdinalIgnoreCase)))
             {
-                string path = NNhhResourcePath.FFeeGetDecompressFilePath(file.name);
+                string path = ResourcePath.GetDecompressFilePath(file.name);
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.WriteAllBytes(path, www.bytes);
-                file.location = (int)NNhhUpdateManager.EResLocation.StreamingAssetsClientCache;
+                file.location = (int)UpdateManager.EResLocation.StreamingAssetsClientCache;
                 m_dataFileVersion[file.name] = file;
-                m_onProcess(oOppIntTotalCount, ++m_intHasDown, file);
+                m_onProcess(intTotalCount, ++m_intHasDown, file);
             }
             else
             {
                 Debug.LogError("down file failed: " + file.name + " " + www.error);
-                oOpplistFail.Add(file);
+                listFail.Add(file);
             }
-            FFeeDownNext();
+            DownNext();
         }
     }
 }
