@@ -59,6 +59,6 @@ public abstract class GameTest
         Directory.CreateDirectory(Path.GetDirectoryName(path));
         File.WriteAllText(path, text);
         string md5 = wrongMd5 ? "00000000000000000000000000000000" : Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text)));
-        return new UpdateFileInfo { name = name, size = text.Length, md5 = md5, location = 2 };
+        return new UpdateFileInfo { name = name, size = text.Length, md5 = md5, location = (int)UpdateManager.EResLocation.StreamingAssetsClientCache };
     }
 }

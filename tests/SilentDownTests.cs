@@ -62,7 +62,7 @@ public class SilentDownTests : GameTest
     public void StopEndsTheDownloadAndLaterDownFileCalls()
     {
         ServeList(Serve("e.txt", "e"));
-        UpdateManager.Instance.dataFileVersion["e.txt"] = new UpdateFileInfo { name = "e.txt", location = 1 };
+        UpdateManager.Instance.dataFileVersion["e.txt"] = new UpdateFileInfo { name = "e.txt", location = (int)UpdateManager.EResLocation.Server };
         UpdateParmsData.isUpdate = true;
         manager.StartSilentDown();
         manager.StopSilentDown();
@@ -76,7 +76,7 @@ public class SilentDownTests : GameTest
     {
         Serve("f.txt", "f");
         Serve("g.txt", "g");
-        UpdateManager.Instance.dataFileVersion["f.txt"] = new UpdateFileInfo { name = "f.txt", location = 1 };
+        UpdateManager.Instance.dataFileVersion["f.txt"] = new UpdateFileInfo { name = "f.txt", location = (int)UpdateManager.EResLocation.Server };
         UpdateParmsData.isUpdate = false;
         manager.StartSilentDown();
         manager.DownFile(["f.txt", "g.txt"]);

@@ -177,7 +177,7 @@ namespace Soldevio.Resource
             for (int i = 0, intLen = files.Length; i < intLen; i++)
             {
                 str = files[i];
-                if (UpdateManager.Instance.GetResLocation(str) == 1)
+                if (UpdateManager.Instance.GetResLocation(str) == (int)UpdateManager.EResLocation.Server)
                 {
                     if (!ResourcePath.ExistsLocalFile(str))
                     {
@@ -205,7 +205,6 @@ namespace Soldevio.Resource
         [NoToLua]
         public IEnumerator DownFileSyn(string file)
         {
-            int intDownType = 0;
             if (null == m_downHelper)
             {
                 m_downHelper = new DownResHelper(this, UpdateManager.Instance.dataFileVersion, OnDownProcess);
@@ -217,7 +216,6 @@ namespace Soldevio.Resource
                 UpdateFileInfo fileInfo = m_downHelper.GetDownningFileInfo(file);
                 if (null == fileInfo)
                 {
-                    intDownType = 1;
                     fileInfo = new UpdateFileInfo();
                     fileInfo.name = file;
                     fileInfo.size = 0;
@@ -235,7 +233,6 @@ namespace Soldevio.Resource
                 }
                 else
                 {
-                    intDownType = 2;
                     // Waits on the download already in progress for this file.
                     yield return new WaitForFileDown(file, 5);
 
